@@ -53,7 +53,9 @@ namespace Stubs
                 comando.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type = 'table'";
                 if ((long)comando.ExecuteScalar() > 0)
                     return;
-                comando.CommandText = Secao(null);
+                // A DECIMAL column becomes REAL, so that each of its values is read back as a double
+                // (the reader types a column by its first row, and SQLite keeps 400 as an integer).
+                comando.CommandText = Regex.Replace(Secao(null), @"\bDECIMAL\s*\([\d\s,]*\)", "REAL", RegexOptions.IgnoreCase);
                 comando.ExecuteNonQuery();
             }
         }

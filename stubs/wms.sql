@@ -4,12 +4,12 @@
 -- stays; the rest go into the WMS's own tables and are left for the program to delete.
 
 CREATE TABLE EDIProdutosWMS (CdCliente INTEGER, CdProduto TEXT, DsProduto TEXT, DsCompleta TEXT,
-    CdUnidadeMedida TEXT, CdUnidadeMedida2 TEXT, InUnidadeTickets TEXT, QtUM2 NUMERIC, QtPesoLiquido NUMERIC,
-    QtPesoBruto NUMERIC, NrCodigoBarras1 TEXT, DsEmbalagemUM1 TEXT, nrPalletsAltura INTEGER, inValidade INTEGER,
-    nrDiasValidade NUMERIC, qtTemperaturaMinima NUMERIC, qtTemperaturaMaxima NUMERIC, Erros TEXT);
+    CdUnidadeMedida TEXT, CdUnidadeMedida2 TEXT, InUnidadeTickets TEXT, QtUM2 REAL, QtPesoLiquido REAL,
+    QtPesoBruto REAL, NrCodigoBarras1 TEXT, DsEmbalagemUM1 TEXT, nrPalletsAltura INTEGER, inValidade INTEGER,
+    nrDiasValidade REAL, qtTemperaturaMinima REAL, qtTemperaturaMaxima REAL, Erros TEXT);
 CREATE TABLE ProdutosWMS (CdProduto TEXT PRIMARY KEY, DsProduto TEXT, DsCompleta TEXT, CdUnidadeMedida TEXT,
-    QtUM2 NUMERIC, QtPesoLiquido NUMERIC, QtPesoBruto NUMERIC, NrCodigoBarras1 TEXT, DsEmbalagemUM1 TEXT,
-    nrDiasValidade NUMERIC, inAtivo INTEGER);
+    QtUM2 REAL, QtPesoLiquido REAL, QtPesoBruto REAL, NrCodigoBarras1 TEXT, DsEmbalagemUM1 TEXT,
+    nrDiasValidade REAL, inAtivo INTEGER);
 
 -- Final customers, keyed by CNPJ.
 CREATE TABLE EDIClienteFinal (CdCNPJ TEXT, CdIE TEXT, DsNome TEXT, DsEndereco TEXT, DsBairro TEXT, DsCidade TEXT,
@@ -29,18 +29,18 @@ CREATE TABLE Clientes (CdAlternativo TEXT PRIMARY KEY, InTipoPessoa INTEGER, CdC
 -- Orders and their items; a shipment is programmed once, under its plan number.
 CREATE TABLE EDIPedidoWMS (CdPedido TEXT, NrPedido TEXT, CdCnpjCliente TEXT, CdCnpjClienteFinal TEXT,
     CdCnpjFilial TEXT, CdCnpjTransportadora TEXT, DtEmissao DATE, InFracionado INTEGER, NrRecebidoEdi TEXT,
-    CdNaturezaFiscal TEXT, QtPedido NUMERIC, VlPedido NUMERIC, QtPesoBruto NUMERIC, QtPesoLiquido NUMERIC,
+    CdNaturezaFiscal TEXT, QtPedido REAL, VlPedido REAL, QtPesoBruto REAL, QtPesoLiquido REAL,
     DsPlanoCliente INTEGER, InFiscal INTEGER, DsMsgErro TEXT);
-CREATE TABLE EDIItemPedidoWMS (CdPedido TEXT, CdItemPedido TEXT, CdProduto TEXT, QtItemPedido NUMERIC, CdUM TEXT,
-    VlUnitarioItem NUMERIC, PRIMARY KEY (CdPedido, CdItemPedido));
+CREATE TABLE EDIItemPedidoWMS (CdPedido TEXT, CdItemPedido TEXT, CdProduto TEXT, QtItemPedido REAL, CdUM TEXT,
+    VlUnitarioItem REAL, PRIMARY KEY (CdPedido, CdItemPedido));
 CREATE TABLE programacaoSaidas (CdPedido TEXT, NrPedido TEXT, CdCnpjClienteFinal TEXT, DtEmissao DATE,
-    QtPedido NUMERIC, VlPedido NUMERIC, QtPesoBruto NUMERIC, QtPesoLiquido NUMERIC, dsPlanoCliente INTEGER);
-CREATE TABLE itensProgramacaoSaidas (CdPedido TEXT, CdItemPedido TEXT, CdProduto TEXT, QtItemPedido NUMERIC,
-    CdUM TEXT, VlUnitarioItem NUMERIC);
+    QtPedido REAL, VlPedido REAL, QtPesoBruto REAL, QtPesoLiquido REAL, dsPlanoCliente INTEGER);
+CREATE TABLE itensProgramacaoSaidas (CdPedido TEXT, CdItemPedido TEXT, CdProduto TEXT, QtItemPedido REAL,
+    CdUM TEXT, VlUnitarioItem REAL);
 
 -- What the WMS shipped, line by line, for the ERP; ImportadoParaDatasul 0 waits, 1 returned, 2 failed.
 CREATE TABLE ediHeaderRetornoDaldeno (CdOrdemServicoWMS INTEGER, NrPedido INTEGER, NrEmbarque INTEGER,
-    CdProduto TEXT, QtProduto NUMERIC, QtPesoBruto NUMERIC, QtPesoLiquido NUMERIC, ImportadoParaDatasul INTEGER);
+    CdProduto TEXT, QtProduto REAL, QtPesoBruto REAL, QtPesoLiquido REAL, ImportadoParaDatasul INTEGER);
 
 -- procedimento: SPEDIProdutosWMS
 UPDATE EDIProdutosWMS SET Erros = 'UNIDADE DE MEDIDA NAO INFORMADA' WHERE IFNULL(CdUnidadeMedida, '') = '';
