@@ -3148,7 +3148,7 @@ public class Integrar {
                         }
                         else
                         {
-                            if (dstLdPercDescCli.Tables[0].Rows.Count > 0)
+                            if (dstExtEmitente.Tables[0].Rows.Count > 0)
                             {
                                 TMPitNF.PercDescAdd = Funcoes.getDec(dstItNotaFisc.Tables[0].Rows[i]["vl-merc-liq"]) * Funcoes.getDec(dstExtEmitente.Tables[0].Rows[0]["perc-desc"]) / 100;
                             }

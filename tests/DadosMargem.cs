@@ -41,4 +41,28 @@ public static class DadosMargem
             + "INSERT INTO [ext-emitente] VALUES (10, 1, 2, 3, 4);"
             + "INSERT INTO [ld-df-item] VALUES (1, 2, 3, '1002', '2020-01-01', 0.2, 0.05)");
     }
+
+    /// <summary>
+    /// One more invoice (one line), beside the base one, on the same date.
+    /// </summary>
+    public static void Linha(Ambiente a, string nota, string item, string natureza = "5101", string serie = "1",
+        string pedido = "12345", int valor = 1000, int embarque = 555, int cliente = 10)
+    {
+        string data = Emissao.ToString("yyyy-MM-dd");
+        a.Sql("ems2mov.sqlserver", "INSERT INTO [nota-fiscal] ([cod-estabel], [nr-nota-fis], serie, [cod-emitente], [cod-rep], "
+            + "[cod-canal-venda], [vl-comis-nota], [vl-tot-nota], estado, [no-ab-reppri], [nome-ab-reg], [cdd-embarq], [dt-emis-nota], "
+            + "[nr-pedcli]) VALUES ('1', @p0, @p1, @p6, 220, 1, 0.03, @p2, 'SP', 'REP1', 'SUL', @p3, @p4, @p5)", nota, serie, valor, embarque, data, pedido, cliente);
+        a.Sql("ems2mov.sqlserver", "INSERT INTO [it-nota-fisc] ([cod-estabel], [nr-nota-fis], serie, [nr-seq-fat], [it-codigo], "
+            + "[dt-emis-nota], [nat-operacao], [nr-pedcli], [vl-merc-liq], [qt-faturada], [nome-ab-cli], [nr-seq-ped], [cd-trib-icm], "
+            + "[vl-icms-it]) VALUES ('1', @p0, @p1, 10, @p2, @p3, @p4, @p5, @p6, 100, 'CLI10', 10, 1, 120)", nota, serie, item, data, natureza, pedido, valor);
+    }
+
+    /// <summary>
+    /// An item of 2 kg net like 1002, with its own group, family and base price.
+    /// </summary>
+    public static void Item(Ambiente a, string item, int grupo = 65, string familia = "15100", int precoBase = 5)
+    {
+        a.Sql("ems2cad.sqlserver", "INSERT INTO item ([it-codigo], [preco-base], [ge-codigo], [fm-cod-com], [fm-codigo], [peso-liquido], "
+            + "[char-2], [class-fiscal]) VALUES (@p0, @p1, @p2, '1020', @p3, 2, '', '03038900')", item, precoBase, grupo, familia);
+    }
 }
