@@ -52,8 +52,12 @@ namespace Integrator
                         ok = integrar.DesativaProdutosObsoletos(banco);
                         break;
                     case "embarque":
+                        // The WMS's order import runs on its own object: an error left by the staging
+                        // would otherwise stop it before it starts.
                         DbAcessoProgress ems2espe = progress("ems2espe");
-                        ok = integrar.IntegraEmbarqueWMS(ems2espe, ems2espe, banco) & integrar.SincPedido();
+                        Integrar importacao = new Integrar();
+                        erros = () => { ArrayList todos = new ArrayList(integrar.Erro); todos.AddRange(importacao.Erro); return todos; };
+                        ok = integrar.IntegraEmbarqueWMS(ems2espe, ems2espe, banco) & importacao.SincPedido();
                         break;
                     case "retorno":
                         ok = integrar.RetornaWMSparaDatasul(progress("ems2espe"), banco);
