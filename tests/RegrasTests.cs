@@ -85,7 +85,8 @@ public class RegrasTests
     public void Nfe_com_chave_fora_do_tamanho_nada_grava_mas_fica_registrada()
     {
         using Ambiente a = new();
-        a.Sql("nfepack", "INSERT INTO INTERF_NFE VALUES (2, 1235, 1, '06345926000286', @p0, 6, @p1); INSERT INTO ITEM_LOTE_NFE VALUES (2, 135260000999999)",
+        // The CNPJ is stored as a number, without its leading zero.
+        a.Sql("nfepack", "INSERT INTO INTERF_NFE VALUES (2, 1235, 1, 6345926000286, @p0, 6, @p1); INSERT INTO ITEM_LOTE_NFE VALUES (2, 135260000999999)",
             JobsTests.Chave.Substring(1), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
         a.Sql("mov2mult.sqlserver", "INSERT INTO [nota-fiscal] ([cod-estabel], [nr-nota-fis], serie, [char-1], [char-2]) VALUES ('92', '0001235', '1', 'A', 'B');"
             + "INSERT INTO [sit-nf-eletro] VALUES ('92', '1', '0001235', 1)");
