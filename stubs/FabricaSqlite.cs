@@ -62,7 +62,7 @@ namespace Stubs
 
         public override SqliteCommand CreateCommand()
         {
-            return new ComandoSqlite { Connection = this };
+            return new ComandoSqlite { Connection = this, Transaction = Transaction };
         }
 
         /// <summary>
@@ -111,7 +111,8 @@ namespace Stubs
             texto = Regex.Replace(texto, @"\b(pub|WMS\.dbo)\.", "", Ic);
             texto = Regex.Replace(texto, @"\bWITH\s*\(\s*NOLOCK\s*\)", "", Ic);
             texto = Regex.Replace(texto, @"\bDECLARE\b[^;]*;", "", Ic);
-            texto = Regex.Replace(texto, @"\bSET\s+IDENTITY_INSERT\s+\S+\s+(ON|OFF)\b|\bBEGIN\b|\bEND\b", ";", Ic);
+            // BEGIN IMMEDIATE is SQLite's own, sent when a transaction starts.
+            texto = Regex.Replace(texto, @"\bSET\s+IDENTITY_INSERT\s+\S+\s+(ON|OFF)\b|\bBEGIN\b(?!\s+IMMEDIATE)|\bEND\b", ";", Ic);
             texto = Regex.Replace(texto, @"\bCONVERT\s*\(\s*SQL_DOUBLE\s*,\s*PRO_ELEMENT\s*\(\s*([^,()]+?)\s*,\s*1\s*,\s*1\s*\)\s*\)", "$1", Ic);
             texto = Regex.Replace(texto, @"\bGETDATE\s*\(\s*\)(?:\s*([+-])\s*(\d+))?", m =>
                 "datetime('now', 'localtime'" + (m.Groups[1].Success ? ", '" + m.Groups[1].Value + m.Groups[2].Value + " days'" : "") + ")", Ic);

@@ -13,8 +13,12 @@ public class RegrasTests
         using Ambiente a = new();
         a.Sql("ems2espe.sqlserver", "INSERT INTO [ld-integrar-tabelas] (tabela, Situacao, dados) VALUES "
             + "('familia', 1, 'descricao=Sem chave'), ('deposito', 1, 'cod-depos=ALM|nome=Almoxarifado')");
+        a.Sql("sqlserver", "INSERT INTO ldp_deposito VALUES ('ALM')");
 
         Assert.Equal(0, a.Rodar("tabelas").Codigo);
+
+        // The failed row's delete is undone with its insert: the earlier record stays.
+        Assert.Equal("ALM", a.Texto("sqlserver", "SELECT codDepos FROM ldp_deposito"));
 
         Assert.Equal("1|2|ldp_familia: campo-chave 'fm-codigo' ausente em dados; "
             + "2|2|ldp_deposito: SQLite Error 1: 'table ldp_deposito has no column named nome'.",

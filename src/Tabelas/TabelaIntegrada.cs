@@ -10,7 +10,8 @@ namespace Tabelas
     /// The row's dados holds the record as campo=valor pairs joined by '|'; each field goes to the
     /// camelCase column of its name (cod-placa-1 to codPlaca1). The row with the same key fields is
     /// deleted first, so a later change to a record replaces the earlier one. A table without key
-    /// fields keeps one row. Each subclass only names its key fields.
+    /// fields keeps one row. The delete and the insert run in one transaction, so a row that fails
+    /// leaves the table as it was. Each subclass only names its key fields.
     /// </summary>
     public abstract class TabelaIntegrada
     {
@@ -45,11 +46,7 @@ namespace Tabelas
                     return false;
                 }
                 filtro += (filtro == "" ? " WHERE " : " AND ") + "[" + Coluna(chave) + "] = @" + Coluna(chave);
-                dbAcess.addParam("@" + Coluna(chave), campos[chave]);
             }
-            dbAcess.execQueryUpdate("DELETE FROM " + tabela + filtro, banco);
-            if (!Sucesso(tabela))
-                return false;
 
             string colunas = "";
             string valores = "";
@@ -59,7 +56,8 @@ namespace Tabelas
                 valores += (valores == "" ? "" : ", ") + "@" + Coluna(campo.Key);
                 dbAcess.addParam("@" + Coluna(campo.Key), campo.Value);
             }
-            dbAcess.execQueryUpdate("INSERT INTO " + tabela + " (" + colunas + ") VALUES (" + valores + ")", banco);
+            // The key fields are among the fields, so the INSERT's parameters serve the DELETE too.
+            dbAcess.execTransacao("DELETE FROM " + tabela + filtro + "; INSERT INTO " + tabela + " (" + colunas + ") VALUES (" + valores + ")", banco);
             return Sucesso(tabela);
         }
 

@@ -48,6 +48,22 @@ namespace dba
             Executar(sql, banco, comando => comando.ExecuteNonQuery());
         }
 
+        /// <summary>
+        /// Runs the statements of sql in one transaction: when one fails, none of them stands.
+        /// </summary>
+        public void execTransacao(string sql, string banco)
+        {
+            Executar(sql, banco, comando =>
+            {
+                using (DbTransaction transacao = comando.Connection.BeginTransaction())
+                {
+                    comando.Transaction = transacao;
+                    comando.ExecuteNonQuery();
+                    transacao.Commit();
+                }
+            });
+        }
+
         private void Executar(string sql, string banco, Action<DbCommand> acao)
         {
             List<KeyValuePair<string, object>> valores = parametros;
