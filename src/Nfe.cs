@@ -70,8 +70,10 @@ namespace Integrator
 					Erro.Add("Nfe.EnviaRetornoNfeParaDatasul: Erro execução SQL");
 					return false;
 				}
-				// Uses the first protocol row. If the invoice has no protocol yet, Rows[0] throws
-				// and ends the whole run.
+				// Uses the first protocol row. An invoice with no protocol yet is left for a later
+				// run.
+				if (DProtocolo.Tables[0].Rows.Count == 0)
+					continue;
 				Prot	 = DProtocolo.Tables[0].Rows[0][0].ToString();
 				
 				// Each comparison also accepts the CNPJ without its leading zero, in case the
@@ -124,8 +126,8 @@ namespace Integrator
  
 			DataSet DRetorno = new DataSet() ;
 			
-			// A protocol that is not 15 characters or a key that is not 44 skips every write but
-			// still returns true, so the caller records the invoice as processed anyway.
+			// A protocol that is not 15 characters or a key that is not 44 skips every write and
+			// returns false, so the invoice is not recorded as processed and is tried again.
 			if (protocolo.Length == 15 && chave.Length == 44)
 			{
 
@@ -148,9 +150,13 @@ namespace Integrator
 					Erro.Add("Nfe.EnviaRetorno: Erro execução SQL [nota-fiscal]");
 					return false;
 				}
+				if (DRetorno.Tables[0].Rows.Count == 0)
+				{
+					Erro.Add("Nfe.EnviaRetorno: nota não encontrada [nota-fiscal] " + nota);
+					return false;
+				}
 				string _char1, char2, newchar1, newchar2;
-				// Takes the first matching invoice. With no match, Rows[0] throws instead of
-				// returning false.
+				// Takes the first matching invoice.
 				_char1 = DRetorno.Tables[0].Rows[0][0].ToString();
 				char2  = DRetorno.Tables[0].Rows[0][1].ToString();
 				// Writes the 15-character protocol into positions 96 to 110 of char-1. A shorter
@@ -160,9 +166,9 @@ namespace Integrator
 				else
 					newchar1 = _char1.Substring(0, 96)	+ protocolo + _char1.Substring(111);
 				// Keeps the first two characters of char-2, writes the 44-character key, then
-				// keeps everything from position 46 on. Substring throws unless char-2 holds at
-				// least 46 characters.
-				newchar2 = char2.Substring(0, 2) + chave + char2.Substring(46);
+				// keeps everything from position 46 on. A shorter value is padded with spaces to
+				// 46 first.
+				newchar2 = char2.PadRight(46).Substring(0, 2) + chave + char2.PadRight(46).Substring(46);
 			
 				Sql = "UPDATE PUB.[nota-fiscal]    SET [char-1] = '" + EscapaSql(newchar1) + 
 				"', [char-2] = '" + EscapaSql(newchar2) + 
@@ -188,6 +194,11 @@ namespace Integrator
 					Erro.Add("Nfe.EnviaRetorno [idi-sit-nf-eletrol]: " + dbP.Erro[0].ToString());
 					return false;
 				}
+			}
+			else
+			{
+				Erro.Add("Nfe.EnviaRetorno: protocolo ou chave fora do tamanho " + nota);
+				return false;
 			}
 			return true;
 

@@ -187,8 +187,10 @@ public class JobsTests
     public void Nfe_devolve_protocolo_e_chave_ao_erp()
     {
         using Ambiente a = new();
-        a.Sql("nfepack", "INSERT INTO INTERF_NFE VALUES (1, 1234, 1, '06345926000103', @p0, 6, @p1), (2, 1235, 1, '06345926000103', @p0, 5, @p1);"
-            + "INSERT INTO ITEM_LOTE_NFE VALUES (1, 135260000123456)", Chave, DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss"));
+        // 3 has no protocol yet and 4 no invoice in the ERP: both wait for a later run.
+        a.Sql("nfepack", "INSERT INTO INTERF_NFE VALUES (1, 1234, 1, '06345926000103', @p0, 6, @p1), (2, 1235, 1, '06345926000103', @p0, 5, @p1), "
+            + "(3, 1236, 1, '06345926000103', @p0, 6, @p1), (4, 1237, 1, '06345926000103', @p0, 6, @p1);"
+            + "INSERT INTO ITEM_LOTE_NFE VALUES (1, 135260000123456), (4, 135260000123457)", Chave, DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss"));
         a.Sql("mov2mult.sqlserver", "INSERT INTO [nota-fiscal] ([cod-estabel], [nr-nota-fis], serie, [char-1], [char-2]) "
             + "VALUES ('91', '0001234', '1', printf('%120s', 'fim'), 'XX' || printf('%44s', '') || 'RESTO');"
             + "INSERT INTO [sit-nf-eletro] VALUES ('91', '1', '0001234', 1)");

@@ -86,19 +86,22 @@ public class RegrasTests
     }
 
     [Fact]
-    public void Nfe_com_chave_fora_do_tamanho_nada_grava_mas_fica_registrada()
+    public void Nfe_com_chave_fora_do_tamanho_nada_grava_e_fica_para_outra_vez()
     {
         using Ambiente a = new();
         // The CNPJ is stored as a number, without its leading zero.
-        a.Sql("nfepack", "INSERT INTO INTERF_NFE VALUES (2, 1235, 1, 6345926000286, @p0, 6, @p1); INSERT INTO ITEM_LOTE_NFE VALUES (2, 135260000999999)",
-            JobsTests.Chave.Substring(1), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-        a.Sql("mov2mult.sqlserver", "INSERT INTO [nota-fiscal] ([cod-estabel], [nr-nota-fis], serie, [char-1], [char-2]) VALUES ('92', '0001235', '1', 'A', 'B');"
-            + "INSERT INTO [sit-nf-eletro] VALUES ('92', '1', '0001235', 1)");
+        a.Sql("nfepack", "INSERT INTO INTERF_NFE VALUES (2, 1235, 1, 6345926000286, @p0, 6, @p1), (3, 1236, 1, 6345926000286, @p2, 6, @p1);"
+            + "INSERT INTO ITEM_LOTE_NFE VALUES (2, 135260000999999), (3, 135260000999998)",
+            JobsTests.Chave.Substring(1), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), JobsTests.Chave);
+        a.Sql("mov2mult.sqlserver", "INSERT INTO [nota-fiscal] ([cod-estabel], [nr-nota-fis], serie, [char-1], [char-2]) VALUES ('92', '0001235', '1', 'A', 'B'), "
+            + "('92', '0001236', '1', 'A', 'B'); INSERT INTO [sit-nf-eletro] VALUES ('92', '1', '0001235', 1)");
 
         Assert.Equal(0, a.Rodar("nfe").Codigo);
 
-        Assert.Equal("A|B|1", a.Texto("mov2mult.sqlserver", "SELECT [char-1], [char-2], [idi-sit-nf-eletro] FROM [nota-fiscal], [sit-nf-eletro]"));
-        Assert.Equal("2", a.Texto("nfepack", "SELECT * FROM NFE_PROC"));
+        Assert.Equal("A|B|1", a.Texto("mov2mult.sqlserver", "SELECT [char-1], [char-2], [idi-sit-nf-eletro] FROM [nota-fiscal], [sit-nf-eletro] WHERE [nr-nota-fis] = '0001235'"));
+        // A char-2 shorter than the key's end is padded to take it.
+        Assert.Equal("B " + JobsTests.Chave, a.Texto("mov2mult.sqlserver", "SELECT [char-2] FROM [nota-fiscal] WHERE [nr-nota-fis] = '0001236'"));
+        Assert.Equal("3", a.Texto("nfepack", "SELECT * FROM NFE_PROC"));
     }
 
     [Fact]
