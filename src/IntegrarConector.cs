@@ -51,7 +51,7 @@ namespace Integrator
         /// Decides whether a value can go into the SQL unquoted. Text that parses as a plain
         /// invariant-culture number is returned unchanged: "12.5", "-3" and "1E3" stay as they are.
         /// Anything else is escaped and wrapped in quotes, for example AB becomes 'AB'. Null or
-        /// empty text is returned unchanged, so it adds nothing between the commas.
+        /// empty text becomes null.
         /// </summary>
         private static string NumeroSql(string texto)
         {
@@ -59,7 +59,9 @@ namespace Integrator
             // Thousands separators are not allowed and only '.' counts as the decimal point. For
             // that reason callers replace ',' with '.' first: "3,75" becomes "3.75" and is
             // returned unquoted. "1.234,5" becomes "1.234.5", which fails the parse and is quoted.
-            if (string.IsNullOrEmpty(texto) || decimal.TryParse(texto, System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowExponent, System.Globalization.CultureInfo.InvariantCulture, out numero))
+            if (string.IsNullOrEmpty(texto))
+                return "null";
+            if (decimal.TryParse(texto, System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowExponent, System.Globalization.CultureInfo.InvariantCulture, out numero))
                 return texto;
             return "'" + EscapaAspas(texto) + "'";
         }
@@ -83,7 +85,7 @@ namespace Integrator
             // when it runs, not just entries from this select.
             if ( dbAcess.Erros.Count > 0 )
             {         
-                 InsertErroTabela("ldp_ld_integrar_item_doc_est", "1", nroDoctoI, serieDoctoI, banco);
+                 InsertErroTabela("ldp_ld_integrar_docum_est", "1", nroDoctoI, serieDoctoI, banco);
                 return false;
             }
             else
@@ -210,7 +212,7 @@ namespace Integrator
                     "', " + NumeroSql(DsRegistro.Tables[0].Rows[i]["sequencia"].ToString()) + ")";
         
                     // Each item is sent as its own statement. When a later item fails, the items
-                    // already inserted are not removed by this method.
+                    // already inserted are removed again below.
                     dbaProgress.Update(sqlPro, banco, banco);
 
                     // On the first failed insert, the error is logged and all staged rows of the
@@ -220,6 +222,20 @@ namespace Integrator
                     {
                         InsertErroTabela("ldp_ld_integrar_item_doc_est", "1", nroDoctoI, serieDoctoI, banco);
                         DeletaRegistroComErro(nroDoctoI, serieDoctoI, codEmitenteI, natOperacaoI, banco);
+                        // The items of this document inserted before the failure are deleted, so
+                        // none stays in the ERP without its header; the insert's error is kept.
+                        object erroItem = dbaProgress.Erro[0];
+                        for (int j = 0; j < i; j++)
+                        {
+                            dbaProgress.addParam("@serieDocto", serieDoctoI);
+                            dbaProgress.addParam("@nroDocto", nroDoctoI);
+                            dbaProgress.addParam("@codEmitente", codEmitenteI);
+                            dbaProgress.addParam("@natOperacao", natOperacaoI);
+                            dbaProgress.addParam("@sequencia", DsRegistro.Tables[0].Rows[j]["sequencia"]);
+                            dbaProgress.Update("DELETE FROM pub.[ld-integrar-item-doc-est] WHERE [serie-docto] = ? AND [nro-docto] = ? "
+                                + "AND [cod-emitente] = ? AND [nat-operacao] = ? AND [sequencia] = ?", banco, banco);
+                        }
+                        dbaProgress.Erro.Insert(0, erroItem);
                         return false;
                     }
                 }

@@ -85,6 +85,8 @@ namespace Stubs
 
     public class ComandoSqlite : SqliteCommand
     {
+        private int marcadores;
+
         public override string CommandText
         {
             get { return base.CommandText; }
@@ -92,6 +94,13 @@ namespace Stubs
         }
 
         private const RegexOptions Ic = RegexOptions.IgnoreCase;
+
+        public override SqliteDataReader ExecuteReader(System.Data.CommandBehavior behavior)
+        {
+            for (int i = 0; i < marcadores && i < Parameters.Count; i++)
+                Parameters[i].ParameterName = "@p" + i;
+            return base.ExecuteReader(behavior);
+        }
 
         /// <summary>
         /// Turns SQL Server's and Progress's SQL into SQLite's, outside quoted literals and bracketed
@@ -108,6 +117,9 @@ namespace Stubs
                 return (m.Value[0] == '\'' ? "\u0001" : "\u0002") + (guardados.Count - 1) + "\u0003";
             });
 
+            // ODBC's ? markers take the parameters in order: the k-th becomes @p<k>.
+            marcadores = 0;
+            texto = Regex.Replace(texto, @"\?", m => "@p" + marcadores++);
             texto = Regex.Replace(texto, @"\b(pub|WMS\.dbo)\.", "", Ic);
             texto = Regex.Replace(texto, @"\bWITH\s*\(\s*NOLOCK\s*\)", "", Ic);
             texto = Regex.Replace(texto, @"\bDECLARE\b[^;]*;", "", Ic);

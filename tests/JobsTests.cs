@@ -218,7 +218,7 @@ public class JobsTests
         a.Preencher("sqlserver", "ldp_ld_integrar_docum_est", Documento("000123", ("totValor", 1500.5), ("observacao", "D'AGUA"), ("nff", "sim")));
         a.Preencher("sqlserver", "ldp_ld_integrar_docum_est", Documento("000124"));
         a.Preencher("sqlserver", "ldp_ld_integrar_item_doc_est", Documento("000123", ("itCodigo", "1002"), ("sequencia", 10), ("quantidade", 4.5), ("dtValiLote", "2027-01-31")));
-        a.Preencher("sqlserver", "ldp_ld_integrar_item_doc_est", Documento("000123", ("itCodigo", "1003"), ("sequencia", 20), ("quantidade", 100)));
+        a.Preencher("sqlserver", "ldp_ld_integrar_item_doc_est", Documento("000123", ("itCodigo", "1003"), ("sequencia", 20), ("quantidade", 100), ("numeroOrdem", null)));
         a.Preencher("sqlserver", "ldp_ld_integrar_item_doc_est", Documento("000124", ("itCodigo", "1002"), ("sequencia", 10)));
         a.Preencher("sqlserver", "ldp_ld_integrar_dupli_apagar", Documento("000123", ("parcela", "1"), ("vlAPagar", 1500.5)));
         a.Preencher("sqlserver", "ldp_ld_integrar_dupli_imp", Documento("000123", ("parcela", "1"), ("aliquota", "1,5")));
@@ -226,8 +226,8 @@ public class JobsTests
         Assert.Equal(0, a.Rodar("conector").Codigo);
 
         Assert.Equal("000123|1500.5|D'AGUA|1", a.Texto("ems2espe.sqlserver", "SELECT [nro-docto], [tot-valor], observacao, nff FROM [ld-integrar-docum-est]"));
-        Assert.Equal("1002|10|4.5|2027-01-31; 1003|20|100|2026-12-01", a.Texto("ems2espe.sqlserver",
-            "SELECT [it-codigo], sequencia, quantidade, [dt-vali-lote] FROM [ld-integrar-item-doc-est] ORDER BY sequencia"));
+        Assert.Equal("1002|10|4.5|2027-01-31|0; 1003|20|100|2026-12-01|", a.Texto("ems2espe.sqlserver",
+            "SELECT [it-codigo], sequencia, quantidade, [dt-vali-lote], [numero-ordem] FROM [ld-integrar-item-doc-est] ORDER BY sequencia"));
         Assert.Equal("000123|1|1500.5", a.Texto("ems2espe.sqlserver", "SELECT [nro-docto], parcela, [vl-a-pagar] FROM [ld-integrar-dupli-apagar]"));
         Assert.Equal("000123|1,5", a.Texto("ems2espe.sqlserver", "SELECT [nro-docto], aliquota FROM [ld-integrar-dupli-imp]"));
         Assert.Equal("000124|000124||", a.Texto("sqlserver", "SELECT (SELECT group_concat(nroDocto) FROM ldp_ld_integrar_docum_est), "

@@ -121,7 +121,8 @@ public class RegrasTests
         Assert.Equal("0|0|0|0", a.Texto("sqlserver", "SELECT (SELECT COUNT(*) FROM ldp_ld_integrar_docum_est), (SELECT COUNT(*) FROM ldp_ld_integrar_item_doc_est), "
             + "(SELECT COUNT(*) FROM ldp_ld_integrar_dupli_apagar), (SELECT COUNT(*) FROM ldp_ld_integrar_dupli_imp)"));
         Assert.Equal("1|9999|ldp_ld_integrar_item_doc_est|1|000124", a.Texto("sqlserver", "SELECT * FROM ldp_ld_integrar_b2b_erro"));
-        Assert.Equal("1002", a.Texto("ems2espe.sqlserver", "SELECT [it-codigo] FROM [ld-integrar-item-doc-est]"));
+        // The item inserted before the failure is taken out of the ERP again.
+        Assert.Equal("", a.Texto("ems2espe.sqlserver", "SELECT [it-codigo] FROM [ld-integrar-item-doc-est]"));
     }
 
     [Fact]

@@ -25,6 +25,14 @@ namespace dba
         }
 
         /// <summary>
+        /// As DbAcesso.addParam. ODBC takes the values in order, one for each ? of the statement.
+        /// </summary>
+        public void addParam(string nome, object valor)
+        {
+            dbAcess.addParam(nome, valor);
+        }
+
+        /// <summary>
         /// Runs a query, or an UPDATE or DELETE, and returns its rows as in DbAcesso.execSql.
         /// </summary>
         public DataSet ExecSql(string sql, string db, string banco)
