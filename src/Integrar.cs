@@ -1006,7 +1006,10 @@ public class Integrar {
 
                 // The import runs once per item inserted, so each product is pushed to the WMS
                 // right after staging.
-                SincProduto();
+                if (!SincProduto())
+                {
+                    return false;
+                }
 
             }
         }
@@ -1513,9 +1516,11 @@ public class Integrar {
             erro = false;
             dr = dstTabelas.Tables[0].Rows[i];
 
-            // Positions 0 to 11 hold the shipment number, used as order, plan and EDI number. A
-            // shipment already in the programme or in staging is not staged again.
-            Sql = "SELECT COUNT(*) FROM programacaoSaidas WHERE dsPlanoCliente=" + Funcoes.getStringWMS(dr["dados"].ToString().Substring(0, 12)) + " ";
+            // Positions 0 to 11 hold the shipment number, used as order and EDI number; the plan
+            // number at 81 is what the insert below stores. A shipment whose plan is already in the
+            // programme or in staging is not staged again.
+            Sql = "SELECT COUNT(*) FROM programacaoSaidas WHERE dsPlanoCliente=@DsPlanoCliente ";
+            dbAcess.addParam("@DsPlanoCliente", Funcoes.getInt(dr["dados"].ToString().Substring(81, 9)));
             dstVerifica = dbAcess.execSql(Sql, "wms");
             if (dbAcess.Erros.Count > 0)
             {
@@ -1528,7 +1533,8 @@ public class Integrar {
                 erro = true;
             }
 
-            Sql = "SELECT COUNT(*) FROM EdiPedidoWms WHERE dsPlanoCliente=" + Funcoes.getStringWMS(dr["dados"].ToString().Substring(0, 12)) + " ";
+            Sql = "SELECT COUNT(*) FROM EdiPedidoWms WHERE dsPlanoCliente=@DsPlanoCliente ";
+            dbAcess.addParam("@DsPlanoCliente", Funcoes.getInt(dr["dados"].ToString().Substring(81, 9)));
             dstVerifica = dbAcess.execSql(Sql, "wms");
             if (dbAcess.Erros.Count > 0)
             {
@@ -1729,9 +1735,9 @@ public class Integrar {
             itemWMS.PesoLiq = Funcoes.getDec(dstItens.Tables[0].Rows[i]["QtPesoLiquido"]);
             itemWMS.Qtde = Funcoes.getDec(dstItens.Tables[0].Rows[i]["QtProduto"]);
 
-            // The previous return for a service order is deleted once, before its first insert in
-            // this run. A rerun replaces the rows instead of duplicating them.
-            if (!(embarques.Contains(itemWMS.NrOsWms.ToString())))
+            // The previous return for a service order and shipment is deleted once, before its
+            // first insert in this run. A rerun replaces the rows instead of duplicating them.
+            if (!(embarques.Contains(itemWMS.NrOsWms.ToString() + "/" + itemWMS.NrEmbarque.ToString())))
             { 
                 Sql = "DELETE FROM pub.[ld-retorno-embarque-wms] ";
                 Sql += "  WHERE [nr-os-wms] = " + itemWMS.NrOsWms.ToString() + " ";
@@ -1742,7 +1748,7 @@ public class Integrar {
                     erro = true;
                 }
 
-                embarques.Add(itemWMS.NrOsWms.ToString());
+                embarques.Add(itemWMS.NrOsWms.ToString() + "/" + itemWMS.NrEmbarque.ToString());
             }
 
             Sql = "INSERT INTO pub.[ld-retorno-embarque-wms] " +
@@ -3187,14 +3193,15 @@ public class Integrar {
 
         // Both conditions must hold, so the delete starts at whichever is later, DataIni or
         // 2011-01-01. With DataIni = 2010-06-01, only rows dated 2011-01-01 and later are removed
-        // before the temp rows are copied back in. The DELETE and the INSERT travel in one batch,
-        // so the permanent table is rebuilt in a single round trip.
+        // and copied back in from the temp rows; older rows stay as they are. The DELETE and the
+        // INSERT travel in one batch, so the permanent table is rebuilt in a single round trip.
         Sql = " BEGIN " +
               " DELETE FROM ldp_ld_ext_it_nota_fisc " +
               " WHERE DtEmisNota >= '" + Funcoes.getDataSql(DataIni) + "' " +
               "   AND DtEmisNota >= '2011-01-01'" +
               " INSERT INTO ldp_ld_ext_it_nota_fisc " +
               " SELECT * FROM ldp_ld_ext_it_nota_fisc_temp " +
+              " WHERE DtEmisNota >= '2011-01-01'" +
               " END ";
 
         dbAcess.execQueryUpdate(Sql, Banco);
@@ -3626,11 +3633,6 @@ public class Integrar {
             return false;
         }
 
-        if (dstItMsgCarac.Tables[0].Rows.Count == 0)
-        {
-            return true;
-        }
-
         for (int p = 0; p < dstItMsgCarac.Tables[0].Rows.Count; p++)
         {
             item = "";
@@ -3679,11 +3681,6 @@ public class Integrar {
             return false;
         }
 
-        if (dstItCarac.Tables[0].Rows.Count == 0)
-        {
-            return true;
-        }
-
         for (int i = 0; i < dstItCarac.Tables[0].Rows.Count; i++)
         {
             item = "";
@@ -3699,6 +3696,7 @@ public class Integrar {
                 case "INPorcao":
                     itemTAG.porcao = Funcoes.getString(dstItCarac.Tables[0].Rows[i]["observacao"].ToString());
                     break;
+                case "InVlEner":
                 case "INVlEner":
                     itemTAG.valEner = Funcoes.getString(dstItCarac.Tables[0].Rows[i]["observacao"].ToString());
                     break;
@@ -3717,12 +3715,14 @@ public class Integrar {
                 case "INProteP":
                     itemTAG.proteiP = Funcoes.getString(dstItCarac.Tables[0].Rows[i]["observacao"].ToString());
                     break;
+                case "INGordTO":
                 case "INGordTo":
                     itemTAG.gordTot = Funcoes.getString(dstItCarac.Tables[0].Rows[i]["observacao"].ToString());
                     break;
                 case "INGordTP":
                     itemTAG.gordTotP = Funcoes.getString(dstItCarac.Tables[0].Rows[i]["observacao"].ToString());
                     break;
+                case "INGordSA":
                 case "INGordSa":
                     itemTAG.gordSat = Funcoes.getString(dstItCarac.Tables[0].Rows[i]["observacao"].ToString());
                     break;

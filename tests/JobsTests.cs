@@ -98,7 +98,7 @@ public class JobsTests
     }
 
     public const string Pedido = "000000012345" + "12345678000199     " + "10/12/2026" + "        20" + "   1500,50" + "     210,5"
-        + "       200" + "000012345";
+        + "       200" + "000000555";
 
     public static string ItemPedido(int item, string produto, string quantidade)
     {
@@ -115,7 +115,7 @@ public class JobsTests
 
         Assert.Equal(0, a.Rodar("embarque").Codigo);
 
-        Assert.Equal("000000012345|12345678000199|2026-12-10|20|1500.5|210.5|200|12345", a.Texto("wms",
+        Assert.Equal("000000012345|12345678000199|2026-12-10|20|1500.5|210.5|200|555", a.Texto("wms",
             "SELECT CdPedido, CdCnpjClienteFinal, DtEmissao, QtPedido, VlPedido, QtPesoBruto, QtPesoLiquido, dsPlanoCliente FROM programacaoSaidas"));
         Assert.Equal("1|1002|20|KG|75; 2|1002|4.5|KG|75", a.Texto("wms",
             "SELECT CdItemPedido, CdProduto, QtItemPedido, CdUM, VlUnitarioItem FROM itensProgramacaoSaidas ORDER BY CdItemPedido"));
@@ -123,6 +123,7 @@ public class JobsTests
             + "(SELECT COUNT(*) FROM programacaoSaidas WHERE CdPedido <> '000000012345')"));
         Assert.Equal("", a.Texto("ems2espe.sqlserver", "SELECT * FROM [ld-integrar-wms]"));
 
+        // The same shipment again, known by its plan number.
         a.Sql("ems2espe.sqlserver", "INSERT INTO [ld-integrar-wms] (ID, Tabela, Situacao, dados) VALUES (9, 'pedido', 1, @p0)", Pedido);
         Assert.Equal(0, a.Rodar("embarque").Codigo);
         Assert.Equal("9|2|DEBUGAR", a.Texto("ems2espe.sqlserver", "SELECT ID, Situacao, Erro FROM [ld-integrar-wms]"));
@@ -158,6 +159,14 @@ public class JobsTests
             "SELECT DFMatriz, DFRegional, Armazenagem, PercCresc, PercRoyalty, PercDescAdd FROM ldp_ld_ext_it_nota_fisc WHERE NrNotaFis = '0001001'"));
         Assert.Equal("0001001; ANTIGA", a.Texto("sqlserver", "SELECT NrNotaFis FROM ldp_ld_ext_it_nota_fisc ORDER BY NrNotaFis"));
         Assert.Equal("", a.Texto("sqlserver", "SELECT * FROM ldp_ld_ext_it_nota_fisc_temp"));
+
+        // From a start before 2011, a line before 2011 stays as it was and is not copied in again.
+        DadosMargem.Linha(a, "0000900", "1002");
+        a.Sql("ems2mov.sqlserver", "UPDATE [nota-fiscal] SET [dt-emis-nota] = '2010-06-01' WHERE [nr-nota-fis] = '0000900';"
+            + "UPDATE [it-nota-fisc] SET [dt-emis-nota] = '2010-06-01' WHERE [nr-nota-fis] = '0000900'");
+        a.Sql("sqlserver", "INSERT INTO ldp_ld_ext_it_nota_fisc (NrNotaFis, DtEmisNota) VALUES ('0000900', '2010-06-01')");
+        Assert.Equal(0, a.Rodar("margem", "sqlserver", "01/06/2010").Codigo);
+        Assert.Equal("0000900; 0001001", a.Texto("sqlserver", "SELECT NrNotaFis FROM ldp_ld_ext_it_nota_fisc ORDER BY NrNotaFis"));
     }
 
     [Fact]
