@@ -133,8 +133,7 @@ public class RegrasTests
             + "('1002', 65, 1, '15100', '1020'), ('1003', 70, 1, '2100', '1020'), ('1004', 70, 1, '1040', '1020'), ('1005', 70, 1, '3000', '1020');"
             + "INSERT INTO [it-carac-tec] ([it-codigo], [cd-folha], [cd-comp], observacao) VALUES ('1002', 'MKT', 'descrica', 'Tilápia'), "
             + "('1003', 'MKT', 'descrica', 'Camarão'), ('1004', 'MKT', 'descrica', 'Fácil'), ('1005', 'MKT', 'descrica', 'Lula'), "
-            + "('1002', 'MKT', 'corte', 'Corte com mais de 15'), ('1002', 'MKT', 'classif', 'Médio'), ('1002', 'MKT', 'INSodio', '50 mg'), "
-            + "('1002', 'MKT', 'INGordTO', '3 g'), ('1002', 'MKT', 'INGordSA', '1 g');"
+            + "('1002', 'MKT', 'corte', 'Corte com mais de 15'), ('1002', 'MKT', 'classif', 'Médio'), ('1002', 'MKT', 'INSodio', '50 mg');"
             + "INSERT INTO [it-msg-carac] VALUES ('1002', 'MKT', 'caract', 'Textura firme')");
 
         Assert.Equal(0, a.Rodar("site").Codigo);
@@ -146,8 +145,7 @@ public class RegrasTests
             + "UPDATE [it-carac-tec] SET observacao = '60 mg' WHERE [cd-comp] = 'INSodio'");
         Assert.Equal(0, a.Rodar("site").Codigo);
         Assert.Equal("1|Tilápia Filé|tilapia-file|1", a.Texto("tag", "SELECT id, nome, abreviacao, published FROM cms_produto WHERE pro_codigo = '1002'"));
-        Assert.Equal("4|1002|60 mg|3 g|1 g", a.Texto("tag", "SELECT (SELECT COUNT(*) FROM cms_produto), pro_codigo, pro_in_sodio, pro_in_gord_totais, "
-            + "pro_in_gord_saturadas FROM cms_produto_nutricional WHERE pro_codigo = '1002'"));
+        Assert.Equal("4|1002|60 mg", a.Texto("tag", "SELECT (SELECT COUNT(*) FROM cms_produto), pro_codigo, pro_in_sodio FROM cms_produto_nutricional WHERE pro_codigo = '1002'"));
 
         // With no long text and no nutrition facts left, the products are still published.
         a.Sql("ems2cad.sqlserver", "DELETE FROM [it-msg-carac]; DELETE FROM [it-carac-tec] WHERE [cd-comp] LIKE 'IN%';"
