@@ -70,8 +70,8 @@ public class Integrar {
         
         for (int p = 0; p < dstTabelas.Tables[0].Rows.Count; p++)
         {
-            // Errors are cleared per row so that Erro[0] at 75 is the message of this row, not of
-            // an earlier one.
+            // Errors are cleared per row so that Erro[0] in the UPDATE below is the message of this
+            // row, not of an earlier one.
             Erro.Clear();
 
             // IncluiDados guarantees at least one entry in Erro when it returns false, because
@@ -1227,8 +1227,8 @@ public class Integrar {
             // The IBGE city code is fixed for every supplier. The "0" test below never changes it.
             fornecedor.IBGE = "4208203";
             
-            // The existence check uses the same key column as the UPDATE chosen at 1202. Changing
-            // one without the other would insert duplicates.
+            // The existence check uses the same key column as the UPDATE chosen below. Changing one
+            // without the other would insert duplicates.
             if (fornecedor.Tipo == 0)
             {
                 Sql = "SELECT CdCPF FROM WMS.dbo.EDIClientes ";
@@ -1770,7 +1770,7 @@ public class Integrar {
             }
 
             // Lines are marked 2 on failure and 1 on success, per service order and product, so
-            // the subquery at 1592 does not pick them up again.
+            // the subquery of the first SELECT does not pick them up again.
             if (erro)
             {
                 Sql = "UPDATE EdiHeaderRetornoDaldeno SET ImportadoParaDatasul = 2 " +
@@ -1902,7 +1902,8 @@ public class Integrar {
                     NotaAtual = TMPitNF.NrNotaFis + " - " + TMPitNF.Serie + " - " + TMPitNF.CodEstabel;
 
                     // Localizar both looks up the row by establishment, invoice, series and
-                    // sequence, and decides at 2912 whether the row is updated or inserted.
+                    // sequence; its answer decides, once the line is computed, whether the row
+                    // is updated or inserted.
                     modificaTMP = TMPitNF.Localizar(Banco);
 
                     TMPitNF.ItCodigo = Funcoes.getString(dstItNotaFisc.Tables[0].Rows[i]["it-codigo"]);
@@ -2270,7 +2271,7 @@ public class Integrar {
                         }
                     }
 
-                    // Invoices with the natures listed at 1804 carry no product cost. This
+                    // Invoices with the natures of notaSGI carry no product cost. This
                     // overrides whatever the cost lookup found above.
                     if (notaSGI)
                     {
@@ -2382,7 +2383,7 @@ public class Integrar {
                     }
 
                     // repCavalo is the single character at position 1000 of char-1. An "S" there
-                    // drops the regional share of the fixed expense at 2764.
+                    // drops the regional share of the fixed expense from ld-despesa-fixa.
                     Sql = "SELECT [cod-rep], [comis-direta], SUBSTRING([char-1], 1000,1) as repCavalo ";
                     Sql += "  FROM pub.[repres] ";
                     Sql += " WHERE [cod-rep] = '" + Funcoes.getString(dstItNotaFisc.Tables[0].Rows[i]["cod-rep"]).Replace("'", "''") + "' ";
@@ -3011,7 +3012,7 @@ public class Integrar {
 
                                                 // For this family pair on "sqlserver", the regional
                                                 // part is always added back, even for a
-                                                // representative flagged at 2764.
+                                                // representative flagged in repCavalo.
                                                 if (Funcoes.getString(dstItem.Tables[0].Rows[0]["fm-codigo"]) == "15150" && Funcoes.getString(dstItem.Tables[0].Rows[0]["fm-cod-com"]) == "7000" && Banco == "sqlserver")
                                                 {
                                                     TMPitNF.DF = Funcoes.getDec(dstLdDfItem.Tables[0].Rows[0]["df-matriz"]) + Funcoes.getDec(dstLdDfItem.Tables[0].Rows[0]["df-regional"]);
@@ -3099,8 +3100,8 @@ public class Integrar {
                         TMPitNF.PercRoyalty = 0;
                     }
 
-                    // The order extension is read again here for desc-fin-add. The earlier read at
-                    // 1860 did not select that column.
+                    // The order extension is read again here for desc-fin-add. The earlier read for
+                    // desc-fin did not select that column.
                     if (TMPitNF.Serie != "91" && TMPitNF.Serie != "92")
                     { 
                         //Calcuos para ajustar desconto finaceiro
@@ -4082,7 +4083,7 @@ public class Integrar {
 
     #region stProduto
     /// <summary>
-    /// Weights are in kilos; DiasValidade is already in days after the conversion at 915.
+    /// Weights are in kilos; DiasValidade is already in days after the conversion in IntegProduto.
     /// </summary>
     private struct stProduto
     {
