@@ -108,17 +108,17 @@ public class Integrar {
     /// Dispatches a queue row to the table handler named in its "tabela" column. An unknown name
     /// falls through and returns true, so the caller deletes that row as integrated.
     /// </summary>
-    public bool IncluiDados(DataRow drCliente, string Banco)
+    public bool IncluiDados(DataRow drDados, string Banco)
     {
         Erros.Clear();
         string tabela = "";
 
-        tabela = drCliente["tabela"].ToString();
+        tabela = drDados["tabela"].ToString();
         switch (tabela)
         {
             case "estabelec":
                 Estabelecimento estabeleci = new Estabelecimento();
-                if (estabeleci.IncluiDados(drCliente, Banco) == false)
+                if (estabeleci.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(estabeleci.Erro[0].ToString());
                     return false;
@@ -126,7 +126,7 @@ public class Integrar {
                 break;
             case "deposito":
                 Deposito depos = new Deposito();
-                if (depos.IncluiDados(drCliente, Banco) == false)
+                if (depos.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(depos.Erro[0].ToString());
                     return false;
@@ -134,7 +134,7 @@ public class Integrar {
                 break;
             case "ld-ext-ped-venda":
                 LdExtPedVenda pedVenda = new LdExtPedVenda();
-                if (pedVenda.IncluiDados(drCliente, Banco) == false)
+                if (pedVenda.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(pedVenda.Erro[0].ToString());
                     return false;
@@ -142,7 +142,7 @@ public class Integrar {
                 break;
             case "ld-custogerencial":
                 CustoGerencial custoGerencial = new CustoGerencial();
-                if (custoGerencial.IncluiDados(drCliente, Banco) == false)
+                if (custoGerencial.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(custoGerencial.Erro[0].ToString());
                     return false;
@@ -150,7 +150,7 @@ public class Integrar {
                 break;
             case "fam-comerc":
                 FamComerc familia = new FamComerc();
-                if (familia.IncluiDados(drCliente, Banco) == false)
+                if (familia.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(familia.Erro[0].ToString());
                     return false;
@@ -158,7 +158,7 @@ public class Integrar {
                 break;
             case "familia":
                 Familia fam = new Familia();
-                if (fam.IncluiDados(drCliente, Banco) == false)
+                if (fam.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(fam.Erro[0].ToString());
                     return false;
@@ -166,7 +166,7 @@ public class Integrar {
                 break;
             case "ge-estoque":
                 GrupoEstoque geEstoque = new GrupoEstoque();
-                if (geEstoque.IncluiDados(drCliente, Banco) == false)
+                if (geEstoque.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(geEstoque.Erro[0].ToString());
                     return false;
@@ -174,23 +174,23 @@ public class Integrar {
                 break;
             case "localizacao":
                 Localizacao localizacao = new Localizacao();
-                if (localizacao.IncluiDados(drCliente, Banco) == false)
+                if (localizacao.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(localizacao.Erro[0].ToString());
                     return false;
                 }
                 break;
             case "natureza":
-                Natureza fornecedor = new Natureza();
-                if (fornecedor.IncluiDados(drCliente, Banco) == false)
+                Natureza natureza = new Natureza();
+                if (natureza.IncluiDados(drDados, Banco) == false)
                 {
-                    Erro.Add(fornecedor.Erro[0].ToString());
+                    Erro.Add(natureza.Erro[0].ToString());
                     return false;
                 }
                 break;
             case "saldo-terc":
                 SaldoTerc saldoTerc = new SaldoTerc();
-                if (saldoTerc.IncluiDados(drCliente, Banco) == false)
+                if (saldoTerc.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(saldoTerc.Erro[0].ToString());
                     return false;
@@ -198,7 +198,7 @@ public class Integrar {
                 break;
             case "it-nota-fisc":
                 ItNotaFiscal itNotaFiscal = new ItNotaFiscal();
-                if (itNotaFiscal.IncluiDados(drCliente, Banco) == false)
+                if (itNotaFiscal.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(itNotaFiscal.Erro[0].ToString());
                     return false;
@@ -206,7 +206,7 @@ public class Integrar {
                 break;
             case "conta":
                 Conta conta = new Conta();
-                if (conta.IncluiDados(drCliente, Banco) == false)
+                if (conta.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(conta.Erro[0].ToString());
                     return false;
@@ -214,7 +214,7 @@ public class Integrar {
                 break;
             case "conta-contab":
                 ContaContab contaContab = new ContaContab();
-                if (contaContab.IncluiDados(drCliente, Banco) == false)
+                if (contaContab.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(contaContab.Erro[0].ToString());
                     return false;
@@ -222,7 +222,7 @@ public class Integrar {
                 break;
             case "sub-conta":
                 SubConta subConta = new SubConta();
-                if (subConta.IncluiDados(drCliente, Banco) == false)
+                if (subConta.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(subConta.Erro[0].ToString());
                     return false;
@@ -230,7 +230,7 @@ public class Integrar {
                 break;
             case "embarque":
                 Embarque embarque = new Embarque();
-                if (embarque.IncluiDados(drCliente, Banco) == false)
+                if (embarque.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(embarque.Erro[0].ToString());
                     return false;
@@ -238,7 +238,7 @@ public class Integrar {
                 break;
             case "item-estab":
                 ItemEstab itemEstab = new ItemEstab();
-                if (itemEstab.IncluiDados(drCliente, Banco) == false)
+                if (itemEstab.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(itemEstab.Erro[0].ToString());
                     return false;
@@ -246,23 +246,23 @@ public class Integrar {
                 break;
             case "param-estoq":
                 ParamEstoq paramEstoq = new ParamEstoq();
-                if (paramEstoq.IncluiDados(drCliente, Banco) == false)
+                if (paramEstoq.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(paramEstoq.Erro[0].ToString());
                     return false;
                 }
                 break;
             case "movimento":
-                Movimento movimenot = new Movimento();
-                if (movimenot.IncluiDados(drCliente, Banco) == false)
+                Movimento movimento = new Movimento();
+                if (movimento.IncluiDados(drDados, Banco) == false)
                 {
-                    Erro.Add(movimenot.Erro[0].ToString());
+                    Erro.Add(movimento.Erro[0].ToString());
                     return false;
                 }
                 break;
             case "requisicao":
                 Requisicao requisicao = new Requisicao();
-                if (requisicao.IncluiDados(drCliente, Banco) == false)
+                if (requisicao.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(requisicao.Erro[0].ToString());
                     return false;
@@ -270,7 +270,7 @@ public class Integrar {
                 break;
             case "movto-estoq":
                 MovtoEstoq movtoEstoq = new MovtoEstoq();
-                if (movtoEstoq.IncluiDados(drCliente, Banco) == false)
+                if (movtoEstoq.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(movtoEstoq.Erro[0].ToString());
                     return false;
@@ -278,7 +278,7 @@ public class Integrar {
                 break;
             case "orcam-conta":
                 OrcamConta orcamConta = new OrcamConta();
-                if (orcamConta.IncluiDados(drCliente, Banco) == false)
+                if (orcamConta.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(orcamConta.Erro[0].ToString());
                     return false;
@@ -286,7 +286,7 @@ public class Integrar {
                 break;
             case "ordem-compra":
                 OrdemCompra ordemCompr = new OrdemCompra();
-                if (ordemCompr.IncluiDados(drCliente, Banco) == false)
+                if (ordemCompr.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(ordemCompr.Erro[0].ToString());
                     return false;
@@ -294,7 +294,7 @@ public class Integrar {
                 break;
             case "pedido-compr":
                 PedidoCompr pedidoCompr = new PedidoCompr();
-                if (pedidoCompr.IncluiDados(drCliente, Banco) == false)
+                if (pedidoCompr.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(pedidoCompr.Erro[0].ToString());
                     return false;
@@ -302,7 +302,7 @@ public class Integrar {
                 break;
             case "ord-manut":
                 OrdManut ordManut = new OrdManut();
-                if (ordManut.IncluiDados(drCliente, Banco) == false)
+                if (ordManut.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(ordManut.Erro[0].ToString());
                     return false;
@@ -310,7 +310,7 @@ public class Integrar {
                 break;
             case "pr-it-per":
                 PrItPer prItPer = new PrItPer();
-                if (prItPer.IncluiDados(drCliente, Banco) == false)
+                if (prItPer.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(prItPer.Erro[0].ToString());
                     return false;
@@ -318,7 +318,7 @@ public class Integrar {
                 break;
             case "processo-imp":
                 ProcessoImp procImp = new ProcessoImp();
-                if (procImp.IncluiDados(drCliente, Banco) == false)
+                if (procImp.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(procImp.Erro[0].ToString());
                     return false;
@@ -326,7 +326,7 @@ public class Integrar {
                 break;
             case "mov-ap":
                 MovAp movAp = new MovAp();
-                if (movAp.IncluiDados(drCliente, Banco) == false)
+                if (movAp.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(movAp.Erro[0].ToString());
                     return false;
@@ -334,7 +334,7 @@ public class Integrar {
                 break;
             case "docum-est":
                 DocumEst docEst = new DocumEst();
-                if (docEst.IncluiDados(drCliente, Banco) == false)
+                if (docEst.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(docEst.Erro[0].ToString());
                     return false;
@@ -342,7 +342,7 @@ public class Integrar {
                 break;
             case "item-doc-est":
                 ItemDocEst itemDocEst = new ItemDocEst();
-                if (itemDocEst.IncluiDados(drCliente, Banco) == false)
+                if (itemDocEst.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(itemDocEst.Erro[0].ToString());
                     return false;
@@ -350,7 +350,7 @@ public class Integrar {
                 break;
             case "gr-cli":
                 GrCli grCli = new GrCli();
-                if (grCli.IncluiDados(drCliente, Banco) == false)
+                if (grCli.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(grCli.Erro[0].ToString());
                     return false;
@@ -358,7 +358,7 @@ public class Integrar {
                 break;
             case "ld-embarque":
                 LdEmbarque ldEmbarque = new LdEmbarque();
-                if (ldEmbarque.IncluiDados(drCliente, Banco) == false)
+                if (ldEmbarque.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(ldEmbarque.Erro[0].ToString());
                     return false;
@@ -366,7 +366,7 @@ public class Integrar {
                 break;
             case "ld-seq-emb":
                 LdSeqEmb ldSeqEmb = new LdSeqEmb();
-                if (ldSeqEmb.IncluiDados(drCliente, Banco) == false)
+                if (ldSeqEmb.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(ldSeqEmb.Erro[0].ToString());
                     return false;
@@ -374,7 +374,7 @@ public class Integrar {
                 break;
             case "calen-coml":
                 CalendarioComercial calendario = new CalendarioComercial();
-                if (calendario.IncluiDados(drCliente, Banco) == false)
+                if (calendario.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(calendario.Erro[0].ToString());
                     return false;
@@ -382,7 +382,7 @@ public class Integrar {
                 break;
             case "prazo-compra": 
                 PrazoCompra prazoCompra = new PrazoCompra();
-                if (prazoCompra.IncluiDados(drCliente, Banco) == false)
+                if (prazoCompra.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(prazoCompra.Erro[0].ToString());
                     return false;
@@ -390,7 +390,7 @@ public class Integrar {
                 break;
             case "historico-embarque":
                 HistoricoEmbarque historicoEmbarque = new HistoricoEmbarque();
-                if (historicoEmbarque.IncluiDados(drCliente, Banco) == false)
+                if (historicoEmbarque.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(historicoEmbarque.Erro[0].ToString());
                     return false;
@@ -398,7 +398,7 @@ public class Integrar {
                 break;
             case "ld-veiculo":
                 LdVeiculo ldVeiculo = new LdVeiculo();
-                if (ldVeiculo.IncluiDados(drCliente, Banco) == false)
+                if (ldVeiculo.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(ldVeiculo.Erro[0].ToString());
                     return false;
@@ -406,7 +406,7 @@ public class Integrar {
                 break;
             case "ld-perfil-veiculo":
                 LdPerfilVeiculo ldPerfilVeiculo = new LdPerfilVeiculo();
-                if (ldPerfilVeiculo.IncluiDados(drCliente, Banco) == false)
+                if (ldPerfilVeiculo.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(ldPerfilVeiculo.Erro[0].ToString());
                     return false;
@@ -414,7 +414,7 @@ public class Integrar {
                 break;
             case "ld-integrar-b2b-erro":
                 LdIntegrarB2bErro ldB2Berro = new LdIntegrarB2bErro();
-                if (ldB2Berro.IncluiDados(drCliente, Banco) == false)
+                if (ldB2Berro.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(ldB2Berro.Erro[0].ToString());
                     return false;
@@ -422,7 +422,7 @@ public class Integrar {
                 break;
             case "tipo-docto":
                 TipoDocto tipodocto = new TipoDocto();
-                if (tipodocto.IncluiDados(drCliente, Banco) == false)
+                if (tipodocto.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(tipodocto.Erro[0].ToString());
                     return false;
@@ -432,7 +432,7 @@ public class Integrar {
                 LdCategoriaLinha ldcatlinha = new LdCategoriaLinha();
                 // These handlers always receive "sqlserver" as the bank, whatever Banco the caller
                 // passed.
-                if (ldcatlinha.IncluiDados(drCliente, "sqlserver") == false)
+                if (ldcatlinha.IncluiDados(drDados, "sqlserver") == false)
                 {
                     Erro.Add(ldcatlinha.Erro[0].ToString());
                     return false;
@@ -440,7 +440,7 @@ public class Integrar {
                 break;
             case "ld-grupo-valor":
                 LdGrupoValor ldgrupo = new LdGrupoValor();
-                if (ldgrupo.IncluiDados(drCliente, "sqlserver") == false)
+                if (ldgrupo.IncluiDados(drDados, "sqlserver") == false)
                 {
                     Erro.Add(ldgrupo.Erro[0].ToString());
                     return false;
@@ -448,7 +448,7 @@ public class Integrar {
                 break;
             case "ld-linha":
                 LdLinha ldlinha = new LdLinha();
-                if (ldlinha.IncluiDados(drCliente, "sqlserver") == false)
+                if (ldlinha.IncluiDados(drDados, "sqlserver") == false)
                 {
                     Erro.Add(ldlinha.Erro[0].ToString());
                     return false;
@@ -456,7 +456,7 @@ public class Integrar {
                 break;
             case "ld-gerente":
                 LdGerente ldgerente = new LdGerente();
-                if (ldgerente.IncluiDados(drCliente, Banco) == false)
+                if (ldgerente.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(ldgerente.Erro[0].ToString());
                     return false;
@@ -464,7 +464,7 @@ public class Integrar {
                 break;
             case "ld-item-prioritario":
                 LdItemPrioritario lditemPri = new LdItemPrioritario();
-                if (lditemPri.IncluiDados(drCliente, "sqlserver") == false)
+                if (lditemPri.IncluiDados(drDados, "sqlserver") == false)
                 {
                     Erro.Add(lditemPri.Erro[0].ToString());
                     return false;
@@ -472,7 +472,7 @@ public class Integrar {
                 break;
             case "ld-supervisor":
                 LdSupervisor ldSupervisor = new LdSupervisor();
-                if (ldSupervisor.IncluiDados(drCliente, Banco) == false)
+                if (ldSupervisor.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(ldSupervisor.Erro[0].ToString());
                     return false;
@@ -480,7 +480,7 @@ public class Integrar {
                 break;
             case "tab-unidade":
                 TabUnidade tabUnidade = new TabUnidade();
-                if (tabUnidade.IncluiDados(drCliente, Banco) == false)
+                if (tabUnidade.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(tabUnidade.Erro[0].ToString());
                     return false;
@@ -488,7 +488,7 @@ public class Integrar {
                 break;
             case "classif-fisc":
                 ClassifFisc classifFisc = new ClassifFisc();
-                if (classifFisc.IncluiDados(drCliente, Banco) == false)
+                if (classifFisc.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(classifFisc.Erro[0].ToString());
                     return false;
@@ -496,7 +496,7 @@ public class Integrar {
                 break;
             case "ld-dados-gerente-setor":
                 LdDadosGerenteSetor ldGerenteSetor = new LdDadosGerenteSetor();
-                if (ldGerenteSetor.IncluiDados(drCliente, Banco) == false)
+                if (ldGerenteSetor.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(ldGerenteSetor.Erro[0].ToString());
                     return false;
@@ -504,7 +504,7 @@ public class Integrar {
                 break;
             case "ld-carteira-vendedor":
                 LdCarteiraVendedor ldCarteiraVend = new LdCarteiraVendedor();
-                if (ldCarteiraVend.IncluiDados(drCliente, Banco) == false)
+                if (ldCarteiraVend.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(ldCarteiraVend.Erro[0].ToString());
                     return false;
@@ -512,7 +512,7 @@ public class Integrar {
                 break;
             case "embarque-imp":
                 EmbarqueImp embarqueImp = new EmbarqueImp();
-                if (embarqueImp.IncluiDados(drCliente, Banco) == false)
+                if (embarqueImp.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(embarqueImp.Erro[0].ToString());
                     return false;
@@ -520,7 +520,7 @@ public class Integrar {
                 break;
             case "historico-proc-imp":
                 HistoricoProcImp histoProc = new HistoricoProcImp();
-                if (histoProc.IncluiDados(drCliente, Banco) == false)
+                if (histoProc.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(histoProc.Erro[0].ToString());
                     return false;
@@ -528,7 +528,7 @@ public class Integrar {
                 break;
             case "ld-item-materia-prima":
                 LdItemMateriaPrima itemMateria = new LdItemMateriaPrima();
-                if (itemMateria.IncluiDados(drCliente, Banco) == false)
+                if (itemMateria.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(itemMateria.Erro[0].ToString());
                     return false;
@@ -536,7 +536,7 @@ public class Integrar {
                 break;
             case "itinerario":
                 Itinerario itinerario = new Itinerario();
-                if (itinerario.IncluiDados(drCliente, Banco) == false)
+                if (itinerario.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(itinerario.Erro[0].ToString());
                     return false;
@@ -544,7 +544,7 @@ public class Integrar {
                 break;
             case "usuar_mestre":
                 UsuarMestre usuarMestre = new UsuarMestre();
-                if (usuarMestre.IncluiDados(drCliente, Banco) == false)
+                if (usuarMestre.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(usuarMestre.Erro[0].ToString());
                     return false;
@@ -552,7 +552,7 @@ public class Integrar {
                 break;
             case "ld-dados-margem-contribuicao":
                 ldDadosMargemContribuicao dadosmargemcontribuicao = new ldDadosMargemContribuicao();
-                if (dadosmargemcontribuicao.IncluiDados(drCliente, Banco) == false)
+                if (dadosmargemcontribuicao.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(dadosmargemcontribuicao.Erro[0].ToString());
                     return false;
@@ -560,7 +560,7 @@ public class Integrar {
                 break;
             case "ld-dados-positivacao":
                 DadosPositivacao dadospositivacao = new DadosPositivacao();
-                if (dadospositivacao.IncluiDados(drCliente, Banco) == false)
+                if (dadospositivacao.IncluiDados(drDados, Banco) == false)
                 {
                     Erro.Add(dadospositivacao.Erro[0].ToString());
                     return false;
@@ -765,11 +765,11 @@ public class Integrar {
     /// Runs products, customers and suppliers in that order. Their results are not checked, so this
     /// always returns true, and Erro holds whatever the last step left.
     /// </summary>
-    public bool IntegraWMS(DbAcessoProgress DbConnEms2Espe, DbAcessoProgress DbConnEms2Admi, string Banco)
+    public bool IntegraWMS(DbAcessoProgress DbConnEms2Espe, DbAcessoProgress DbConnEms2Cad, string Banco)
     {
-        IntegProduto(DbConnEms2Espe, DbConnEms2Admi, Banco);
-        IntegClientes(DbConnEms2Admi, Banco);
-        IntegFornecedor(DbConnEms2Admi, Banco);
+        IntegProduto(DbConnEms2Espe, DbConnEms2Cad, Banco);
+        IntegClientes(DbConnEms2Cad, Banco);
+        IntegFornecedor(DbConnEms2Cad, Banco);
 
         return true;
     }
@@ -778,7 +778,7 @@ public class Integrar {
     /// Only item codes between "0" and "6" as text, in stock groups 60 to 79 and not obsolete (code
     /// 4), are sent to the WMS.
     /// </summary>
-    public bool IntegProduto(DbAcessoProgress DbConEms2Esp, DbAcessoProgress DbConEms2Mult, string Banco)
+    public bool IntegProduto(DbAcessoProgress DbConEms2Esp, DbAcessoProgress DbConEms2Cad, string Banco)
     {
         Erro.Clear();
 
@@ -799,10 +799,10 @@ public class Integrar {
         Sql += "    AND i.[ge-codigo] >= 60 ";
         Sql += "    AND i.[ge-codigo] <= 79 ";
         Sql += "    AND i.[cod-obsoleto] <> 4 ";
-        dstItem = DbConEms2Mult.ExecSql(Sql, "ems2cad", Banco);
-        if (DbConEms2Mult.Erro.Count > 0)
+        dstItem = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+        if (DbConEms2Cad.Erro.Count > 0)
         {
-            Erro.Add("Integração.IntegProduto [item]: " + DbConEms2Mult.Erro[0].ToString());
+            Erro.Add("Integração.IntegProduto [item]: " + DbConEms2Cad.Erro[0].ToString());
             return false;
         }
 
@@ -835,10 +835,10 @@ public class Integrar {
             Sql = "SELECT TOP 1 [sigla-emb], [qt-item] ";
             Sql += "  FROM PUB.[item-caixa] ";
             Sql += " WHERE [it-codigo] ='" + produto.Codigo.Replace("'", "''") + "' ";
-            dstItemCaixa = DbConEms2Mult.ExecSql(Sql, "ems2cad", Banco);
-            if (DbConEms2Mult.Erro.Count > 0)
+            dstItemCaixa = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+            if (DbConEms2Cad.Erro.Count > 0)
             {
-                Erro.Add("Integração.IntegProduto [item-caixa]: " + DbConEms2Mult.Erro[0].ToString());
+                Erro.Add("Integração.IntegProduto [item-caixa]: " + DbConEms2Cad.Erro[0].ToString());
                 return false;
             }
 
@@ -864,10 +864,10 @@ public class Integrar {
                 Sql = "SELECT TOP 1 [embalagem], [peso-embal], [descricao] ";
                 Sql += "  FROM PUB.[embalag] ";
                 Sql += " WHERE [sigla-emb] ='" + Funcoes.getString(dstItemCaixa.Tables[0].Rows[0]["sigla-emb"]).Replace("'", "''") + "' ";
-                dstEmbalag = DbConEms2Mult.ExecSql(Sql, "ems2cad", Banco);
-                if (DbConEms2Mult.Erro.Count > 0)
+                dstEmbalag = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+                if (DbConEms2Cad.Erro.Count > 0)
                 {
-                    Erro.Add("Integração.IntegProduto [embalag]: " + DbConEms2Mult.Erro[0].ToString());
+                    Erro.Add("Integração.IntegProduto [embalag]: " + DbConEms2Cad.Erro[0].ToString());
                     return false;
                 }
 
@@ -941,10 +941,10 @@ public class Integrar {
                 Sql = "SELECT [vl-result] FROM PUB.[it-carac-tec] ";
                 Sql += " WHERE [it-codigo] = '" + produto.Codigo.Replace("'", "''") + "' ";
                 Sql += "   AND [cd-folha] = 'MKT' AND [cd-comp] = 'validade' ";
-                dstItCarac = DbConEms2Mult.ExecSql(Sql, "ems2cad", Banco);
-                if (DbConEms2Mult.Erro.Count > 0)
+                dstItCarac = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+                if (DbConEms2Cad.Erro.Count > 0)
                 {
-                    Erro.Add("Integração.IntegProduto [it-carac-tec]: " + DbConEms2Mult.Erro[0].ToString());
+                    Erro.Add("Integração.IntegProduto [it-carac-tec]: " + DbConEms2Cad.Erro[0].ToString());
                     return false;
                 }
 
@@ -1021,7 +1021,7 @@ public class Integrar {
     /// Sends customers, meaning every emitente whose identific is not 2, to the WMS final-customer
     /// staging table, inserting or updating by CNPJ.
     /// </summary>
-    private bool IntegClientes(DbAcessoProgress DbConEms2Admi, string Banco)
+    private bool IntegClientes(DbAcessoProgress DbConEms2Cad, string Banco)
     {
         Erro.Clear();
 
@@ -1033,10 +1033,10 @@ public class Integrar {
         Sql += "       [cep], [natureza] ";
         Sql += "  FROM PUB.[emitente] ";
         Sql += " WHERE [identific] <> 2 ";
-        dstEmitente = DbConEms2Admi.ExecSql(Sql, "ems2cad", Banco);
-        if (DbConEms2Admi.Erro.Count > 0)
+        dstEmitente = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+        if (DbConEms2Cad.Erro.Count > 0)
         {
-            Erro.Add("Integração.IntegClientes [emitente]: " + DbConEms2Admi.Erro[0].ToString());
+            Erro.Add("Integração.IntegClientes [emitente]: " + DbConEms2Cad.Erro[0].ToString());
             return false;
         }
 
@@ -1155,7 +1155,7 @@ public class Integrar {
     /// The ERP nature is shifted down by one, so supplier type 0, 1 or other matches the WMS
     /// person-type codes.
     /// </summary>
-    public bool IntegFornecedor(DbAcessoProgress DbConEms2Admi, string Banco)
+    public bool IntegFornecedor(DbAcessoProgress DbConEms2Cad, string Banco)
     {
         Erro.Clear();
 
@@ -1169,10 +1169,10 @@ public class Integrar {
         Sql += "  FROM PUB.[emitente] ";
         Sql += " WHERE [identific] <> 1 ";
         Sql += "   AND [cod-emitente] NOT IN (5971,1910) ";
-        dstEmitente = DbConEms2Admi.ExecSql(Sql, "ems2cad", Banco);
-        if (DbConEms2Admi.Erro.Count > 0)
+        dstEmitente = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+        if (DbConEms2Cad.Erro.Count > 0)
         {
-            Erro.Add("Integração.IntegFornec [emitente]: " + DbConEms2Admi.Erro[0].ToString());
+            Erro.Add("Integração.IntegFornec [emitente]: " + DbConEms2Cad.Erro[0].ToString());
             return false;
         }
 
@@ -1801,7 +1801,7 @@ public class Integrar {
     #endregion
 
     #region Integração MEGA Datasul
-    public bool GetDadosExtItNotaFisc(DbAcessoProgress DbConMov2Mult, DbAcessoProgress DbConEms2Esp, DbAcessoProgress DbConEms2Admi, DateTime DataIni, string Banco)
+    public bool GetDadosExtItNotaFisc(DbAcessoProgress DbConEms2Mov, DbAcessoProgress DbConEms2Esp, DbAcessoProgress DbConEms2Cad, DateTime DataIni, string Banco)
     {
         Erro.Clear();
 
@@ -1856,10 +1856,10 @@ public class Integrar {
         // natures from "5" upward as text.
         Sql += "   AND (n.[nr-pedcli] <> '' OR (n.[serie] = '91' OR n.[serie] = '92') ) ";
         Sql += "   AND i.[nat-operacao] >= '5' with (nolock) ";
-        dstItNotaFisc = DbConMov2Mult.ExecSql(Sql, "ems2mov", Banco);
-        if (DbConMov2Mult.Erro.Count > 0)
+        dstItNotaFisc = DbConEms2Mov.ExecSql(Sql, "ems2mov", Banco);
+        if (DbConEms2Mov.Erro.Count > 0)
         {
-            Erro.Add("Integração.GetDadosExtItNotaFisc [it-nota-fisc]: " + DbConMov2Mult.Erro[0].ToString());
+            Erro.Add("Integração.GetDadosExtItNotaFisc [it-nota-fisc]: " + DbConEms2Mov.Erro[0].ToString());
             return false;
         }
 
@@ -1954,10 +1954,10 @@ public class Integrar {
                     // customer without the value, or with an empty one, gets a PercCresc of 0.
                     Sql = " SELECT SUBSTRING([char-1], 1070, 10) AS 'perc-cresc' FROM PUB.[emitente] ";
                     Sql += " WHERE [cod-emitente] = " + Funcoes.getDec(dstItNotaFisc.Tables[0].Rows[i]["cod-emitente"]).ToString() + " ";
-                    dstExtEmitente = DbConEms2Admi.ExecSql(Sql, "ems2cad", Banco);
-                    if (DbConEms2Admi.Erro.Count > 0)
+                    dstExtEmitente = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+                    if (DbConEms2Cad.Erro.Count > 0)
                     {
-                        Erro.Add("Integração.GetDadosExtItNotaFisc [ld-ext-it-nota-fisc]: " + DbConEms2Admi.Erro[0].ToString());
+                        Erro.Add("Integração.GetDadosExtItNotaFisc [ld-ext-it-nota-fisc]: " + DbConEms2Cad.Erro[0].ToString());
                         return false;
                     }
 
@@ -2102,10 +2102,10 @@ public class Integrar {
                     Sql = "SELECT [it-codigo], [preco-base], [ge-codigo], [fm-cod-com], [fm-codigo], [peso-liquido], [char-2], [class-fiscal] ";
                     Sql += "  FROM pub.[item] ";
                     Sql += " WHERE [it-codigo] = '" + Funcoes.getString(dstItNotaFisc.Tables[0].Rows[i]["it-codigo"]).Replace("'", "''") + "' WITH (NOLOCK) ";
-                    dstItem = DbConEms2Admi.ExecSql(Sql, "ems2cad", Banco);
-                    if (DbConEms2Admi.Erro.Count > 0)
+                    dstItem = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+                    if (DbConEms2Cad.Erro.Count > 0)
                     {
-                        Erro.Add("Integração.GetDadosExtItNotaFisc [item]: " + DbConEms2Admi.Erro[0].ToString());
+                        Erro.Add("Integração.GetDadosExtItNotaFisc [item]: " + DbConEms2Cad.Erro[0].ToString());
                         return false;
                     }
 
@@ -2126,10 +2126,10 @@ public class Integrar {
                         Sql += "   AND [esp-docto] = 22 ";
                         Sql += "   AND [dt-trans] = '" + Funcoes.getDataSql(dstItNotaFisc.Tables[0].Rows[i]["dt-emis-nota"].ToString()) + "' ";
                         Sql += "   AND [cod-estabel] = '" + Funcoes.getString(dstItNotaFisc.Tables[0].Rows[i]["cod-estabel"]).Replace("'", "''") + "' ";
-                        dstMovtoEstoq = DbConMov2Mult.ExecSql(Sql, "ems2mov", Banco);
-                        if (DbConMov2Mult.Erro.Count > 0)
+                        dstMovtoEstoq = DbConEms2Mov.ExecSql(Sql, "ems2mov", Banco);
+                        if (DbConEms2Mov.Erro.Count > 0)
                         {
-                            Erro.Add("Integração.GetDadosExtItNotaFisc [movto-estoq]: " + DbConMov2Mult.Erro[0].ToString());
+                            Erro.Add("Integração.GetDadosExtItNotaFisc [movto-estoq]: " + DbConEms2Mov.Erro[0].ToString());
                             return false;
                         }
 
@@ -2204,10 +2204,10 @@ public class Integrar {
                                     Sql += "   FROM pub.[item-estab] ";
                                     Sql += "  WHERE [it-codigo] = '" + Funcoes.getString(dstItNotaFisc.Tables[0].Rows[i]["it-codigo"]).Replace("'", "''") + "' ";
                                     Sql += "    AND [cod-estabel] = '" + Funcoes.getString(dstItNotaFisc.Tables[0].Rows[i]["cod-estabel"]).Replace("'", "''") + "' ";
-                                    dstItemEstab = DbConMov2Mult.ExecSql(Sql, "ems2mov", Banco);
-                                    if (DbConMov2Mult.Erro.Count > 0)
+                                    dstItemEstab = DbConEms2Mov.ExecSql(Sql, "ems2mov", Banco);
+                                    if (DbConEms2Mov.Erro.Count > 0)
                                     {
-                                        Erro.Add("Integração.GetDadosExtItNotaFisc [item-estab]: " + DbConMov2Mult.Erro[0].ToString());
+                                        Erro.Add("Integração.GetDadosExtItNotaFisc [item-estab]: " + DbConEms2Mov.Erro[0].ToString());
                                         return false;
                                     }
 
@@ -2387,10 +2387,10 @@ public class Integrar {
                     Sql = "SELECT [cod-rep], [comis-direta], SUBSTRING([char-1], 1000,1) as repCavalo ";
                     Sql += "  FROM pub.[repres] ";
                     Sql += " WHERE [cod-rep] = '" + Funcoes.getString(dstItNotaFisc.Tables[0].Rows[i]["cod-rep"]).Replace("'", "''") + "' ";
-                    dstRepres = DbConEms2Admi.ExecSql(Sql, "ems2cad", Banco);
-                    if (DbConEms2Admi.Erro.Count > 0)
+                    dstRepres = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+                    if (DbConEms2Cad.Erro.Count > 0)
                     {
-                        Erro.Add("Integração.GetDadosExtItNotaFisc [repres]: " + DbConEms2Admi.Erro[0].ToString());
+                        Erro.Add("Integração.GetDadosExtItNotaFisc [repres]: " + DbConEms2Cad.Erro[0].ToString());
                         return false;
                     }
 
@@ -2433,10 +2433,10 @@ public class Integrar {
                             Sql += " WHERE [cod-rep] = " + Funcoes.getInt(dstItNotaFisc.Tables[0].Rows[i]["cod-rep"]);
                             Sql += "   AND [nome-ab-reg] = '" + Funcoes.getString(dstItNotaFisc.Tables[0].Rows[i]["nome-ab-reg"]).Replace("'", "''") + "' ";
                             Sql += "   AND [cod-canal-venda] = '" + Funcoes.getString(dstItNotaFisc.Tables[0].Rows[i]["cod-canal-venda"]).Replace("'", "''") + "' ";                                                 
-                            dstComissao = DbConEms2Admi.ExecSql(Sql, "ems2cad", Banco);
-                            if (DbConEms2Admi.Erro.Count > 0)
+                            dstComissao = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+                            if (DbConEms2Cad.Erro.Count > 0)
                             {
-                                Erro.Add("Integração.GetDadosExtItNotaFisc [comissao]: " + DbConEms2Admi.Erro[0].ToString());
+                                Erro.Add("Integração.GetDadosExtItNotaFisc [comissao]: " + DbConEms2Cad.Erro[0].ToString());
                                 return false;
                             }
 
@@ -2473,10 +2473,10 @@ public class Integrar {
                                     Sql += "   AND [nr-pedcli] = '" + Funcoes.getString(dstItNotaFisc.Tables[0].Rows[i]["nr-pedcli"]).Replace("'", "''") + "' ";
                                     Sql += "   AND [nr-sequencia] = " + Funcoes.getInt(dstItNotaFisc.Tables[0].Rows[i]["nr-seq-ped"]) + " ";
                                     Sql += "   AND [it-codigo] = '" + Funcoes.getString(dstItNotaFisc.Tables[0].Rows[i]["it-codigo"]).Replace("'", "''") + "' ";
-                                    dstPedItem = DbConMov2Mult.ExecSql(Sql, "ems2mov", Banco);
-                                    if (DbConMov2Mult.Erro.Count > 0)
+                                    dstPedItem = DbConEms2Mov.ExecSql(Sql, "ems2mov", Banco);
+                                    if (DbConEms2Mov.Erro.Count > 0)
                                     {
-                                        Erro.Add("Integração.GetDadosExtItNotaFisc [ped-item]: " + DbConMov2Mult.Erro[0].ToString());
+                                        Erro.Add("Integração.GetDadosExtItNotaFisc [ped-item]: " + DbConEms2Mov.Erro[0].ToString());
                                         return false;
                                     }
 
@@ -2684,10 +2684,10 @@ public class Integrar {
                     Sql += "       CONVERT(SQL_DOUBLE, PRO_ELEMENT([per-fin-soc], 1, 1)) as 'per-fin-soc' ";
                     Sql += "  FROM pub.[natur-oper] ";
                     Sql += " WHERE [nat-operacao] = '" + Funcoes.getString(dstItNotaFisc.Tables[0].Rows[i]["nat-operacao"]).Replace("'", "''") + "' ";
-                    dstNaturOper = DbConEms2Admi.ExecSql(Sql, "ems2cad", Banco);
-                    if (DbConEms2Admi.Erro.Count > 0)
+                    dstNaturOper = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+                    if (DbConEms2Cad.Erro.Count > 0)
                     {
-                        Erro.Add("Integração.GetDadosExtItNotaFisc [natur-oper]: " + DbConEms2Admi.Erro[0].ToString());
+                        Erro.Add("Integração.GetDadosExtItNotaFisc [natur-oper]: " + DbConEms2Cad.Erro[0].ToString());
                         return false;
                     }
 
@@ -3400,7 +3400,7 @@ public class Integrar {
     /// Families and lines are written first because the product rows reference them through
     /// especie_id and linha_id.
     /// </summary>
-    public bool IntegProdutoSite(DbAcessoProgress DbConEms2Mult, string Banco)
+    public bool IntegProdutoSite(DbAcessoProgress DbConEms2Cad, string Banco)
     {
         if (IntegFamiliaSite(Banco) == false)
         {
@@ -3431,10 +3431,10 @@ public class Integrar {
         Sql += " WHERE [ge-codigo] >= 60 ";
         Sql += "   AND [ge-codigo] <= 79 ";
         Sql += "   AND [cod-obsoleto] = 1 WITH (NOLOCK) ";
-        dstLdpItem = DbConEms2Mult.ExecSql(Sql, "ems2cad", Banco);
-        if (DbConEms2Mult.Erro.Count > 0)
+        dstLdpItem = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+        if (DbConEms2Cad.Erro.Count > 0)
         {
-            Erro.Add("Integração.IntegProdutoSite [item]: " + DbConEms2Mult.Erro[0].ToString());
+            Erro.Add("Integração.IntegProdutoSite [item]: " + DbConEms2Cad.Erro[0].ToString());
             return false;
         }
 
@@ -3487,10 +3487,10 @@ public class Integrar {
                                  " 'registro','tempmine','mododesc','tipoemb') ";
         Sql += "   AND [it-codigo] IN (SELECT [it-codigo] FROM PUB.[item] WHERE [ge-codigo] >= 60 AND [ge-codigo] <= 79 AND [cod-obsoleto] = 1) ";
 
-        dstItCarac = DbConEms2Mult.ExecSql(Sql, "ems2cad", Banco);
-        if (DbConEms2Mult.Erro.Count > 0)
+        dstItCarac = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+        if (DbConEms2Cad.Erro.Count > 0)
         {
-            Erro.Add("Integração.IntegProdutoSite [it-carac-tec]: " + DbConEms2Mult.Erro[0].ToString());
+            Erro.Add("Integração.IntegProdutoSite [it-carac-tec]: " + DbConEms2Cad.Erro[0].ToString());
             return false;
         }
 
@@ -3621,10 +3621,10 @@ public class Integrar {
         Sql += "  FROM PUB.[it-msg-carac] ";
         Sql += " WHERE [cd-folha] = 'MKT' AND [cd-comp] in ('caract','conserva','modesc') ";
         Sql += "   AND [it-codigo] IN (SELECT [it-codigo] FROM PUB.[item] WHERE [ge-codigo] >= 60 AND [ge-codigo] <= 79 AND [cod-obsoleto] = 1) ";
-        dstItMsgCarac = DbConEms2Mult.ExecSql(Sql, "ems2cad", Banco);
-        if (DbConEms2Mult.Erro.Count > 0)
+        dstItMsgCarac = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+        if (DbConEms2Cad.Erro.Count > 0)
         {
-            Erro.Add("Integração.IntegProdutoSite [it-msg-carac]: " + DbConEms2Mult.Erro[0].ToString());
+            Erro.Add("Integração.IntegProdutoSite [it-msg-carac]: " + DbConEms2Cad.Erro[0].ToString());
             return false;
         }
 
@@ -3669,10 +3669,10 @@ public class Integrar {
                                 " 'INProteP','INGordTO','INGordTP','INGordSA','INGordSP','INGordTr', " +
                                 " 'INGorTrP','INFibAli','INFibAlP','INSodio','INSodioP','DietaBas') ";
         Sql += "   AND [it-codigo] IN (SELECT [it-codigo] FROM PUB.[item] WHERE [ge-codigo] >= 60 AND [ge-codigo] <= 79 AND [cod-obsoleto] = 1) ";
-        dstItCarac = DbConEms2Mult.ExecSql(Sql, "ems2cad", Banco);
-        if (DbConEms2Mult.Erro.Count > 0)
+        dstItCarac = DbConEms2Cad.ExecSql(Sql, "ems2cad", Banco);
+        if (DbConEms2Cad.Erro.Count > 0)
         {
-            Erro.Add("Integração.IntegProdutoSite [it-carac-tec]: " + DbConEms2Mult.Erro[0].ToString());
+            Erro.Add("Integração.IntegProdutoSite [it-carac-tec]: " + DbConEms2Cad.Erro[0].ToString());
             return false;
         }
 

@@ -155,17 +155,17 @@ namespace Integrator
 					Erro.Add("Nfe.EnviaRetorno: nota não encontrada [nota-fiscal] " + nota);
 					return false;
 				}
-				string _char1, char2, newchar1, newchar2;
+				string char1, char2, newchar1, newchar2;
 				// Takes the first matching invoice.
-				_char1 = DRetorno.Tables[0].Rows[0][0].ToString();
+				char1 = DRetorno.Tables[0].Rows[0][0].ToString();
 				// char-2 is padded with spaces to 46, so a shorter value still takes the key.
 				char2  = DRetorno.Tables[0].Rows[0][1].ToString().PadRight(46);
 				// Writes the 15-character protocol into positions 96 to 110 of char-1. A shorter
 				// value is padded with spaces to 96 first, so whatever it held past 96 is dropped.
-				if (_char1.Length < 111)
-					newchar1 = _char1.PadRight(96).Substring(0, 96) + protocolo;
+				if (char1.Length < 111)
+					newchar1 = char1.PadRight(96).Substring(0, 96) + protocolo;
 				else
-					newchar1 = _char1.Substring(0, 96)	+ protocolo + _char1.Substring(111);
+					newchar1 = char1.Substring(0, 96)	+ protocolo + char1.Substring(111);
 				// Keeps the first two characters of char-2, writes the 44-character key, then
 				// keeps everything from position 46 on.
 				newchar2 = char2.Substring(0, 2) + chave + char2.Substring(46);
